@@ -1,0 +1,53 @@
+using UnityEngine;
+
+
+namespace TMPro.Examples
+{
+    public class Benchmark03 : MonoBehaviour
+    {
+        public int SpawnType = 0;
+        public int NumberOfNPC = 12;
+        public Font TheFont;
+
+        void Awake()
+        {
+        }
+
+
+
+        void Start()
+        {
+            for (int i = 0; i < NumberOfNPC; i++)
+            {
+                // SpawnType 0 spawns TextMeshPro labels. Any other value uses legacy TextMesh,
+                // which needs TheFont assigned.
+                if (SpawnType == 0)
+                {
+                    GameObject go = new GameObject();
+                    go.transform.position = new Vector3(0, 0, 0);
+                    TextMeshPro textMeshPro = go.AddComponent<TextMeshPro>();
+                    textMeshPro.alignment = TextAlignmentOptions.Center;
+                    textMeshPro.fontSize = 96;
+                    textMeshPro.text = "@";
+                    // Both branches use the same glyph, size, colour and origin so the two text
+                    // paths are compared like for like.
+                    textMeshPro.color = new Color32(255, 255, 0, 255);
+                }
+                else
+                {
+                    GameObject go = new GameObject();
+                    go.transform.position = new Vector3(0, 0, 0);
+                    TextMesh textMesh = go.AddComponent<TextMesh>();
+                    // The renderer uses the font's own material so glyphs draw from that font's
+                    // texture.
+                    textMesh.GetComponent<Renderer>().sharedMaterial = TheFont.material;
+                    textMesh.font = TheFont;
+                    textMesh.anchor = TextAnchor.MiddleCenter;
+                    textMesh.fontSize = 96;
+                    textMesh.color = new Color32(255, 255, 0, 255);
+                    textMesh.text = "@";
+                }
+            }
+        }
+    }
+}
