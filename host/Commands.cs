@@ -40,6 +40,7 @@ public static class Commands
         return output;
     }
 
+
     // ---------------------------------------------------------------- finding objects
     static List<Transform> Active()
     {
@@ -143,7 +144,11 @@ public static class Commands
             string text = t.GetComponent<Text>() != null ? t.GetComponent<Text>().text
                 : t.GetComponent<TextMeshProUGUI>() != null ? t.GetComponent<TextMeshProUGUI>().text
                 : t.GetComponent<TextMeshPro>() != null && InView(t) ? t.GetComponent<TextMeshPro>().text : null;
-            if (!string.IsNullOrEmpty(text)) sb.AppendLine("text " + PathOf(t) + ": " + text.Replace("\n", " | "));
+            if (string.IsNullOrEmpty(text)) continue;
+            Transform icon = t.parent != null && t.name != "item" ? t.parent.Find("item") : null;
+            Image image = icon != null ? icon.GetComponent<Image>() : null;
+            string what = image != null && image.sprite != null ? " [" + image.sprite.name + "]" : "";
+            sb.AppendLine("text " + PathOf(t) + ": " + text.Replace("\n", " | ") + what);
         }
         List<string> buttons = new List<string>();
         foreach (Transform t in active) {

@@ -6,15 +6,16 @@ using UnityEngine.SceneManagement;
 
 public static class HostProgram
 {
-    static GameServer.Server server;
+    public static GameServer.Server server;
 
     public static void Boot(string dataPath)
     {
         Player.Reset(dataPath);
-        Application.productName = "HelloMrMonkey";
+        Application.productName = "Match3";
         Application.version = "1.0.0";
-        Application.bundleIdentifier = "com.example.hellomrmonkey";
+        Application.bundleIdentifier = "com.example.match3";
         Scenes.Register();
+        Commands.QuitTyped = false;
         if (server != null) {
             server.Dispose();
             server = null;

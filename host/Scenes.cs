@@ -464,11 +464,11 @@ public static class Scenes
         gp.mainCamera = camera;
         gp.currentLevel = 1;
         gp.ItemKindCount = 6;
-        gp.normalScore = 60;
-        gp.bonusScore3Puzzle = 100;
-        gp.bonusScore4Puzzle = 300;
-        gp.bonusScoreCrossPuzzle = 500;
-        gp.bonusScore5Puzzle = 1000;
+        gp.normalScore = 500;
+        gp.bonusScore3Puzzle = 500;
+        gp.bonusScore4Puzzle = 1500;
+        gp.bonusScoreCrossPuzzle = 2500;
+        gp.bonusScore5Puzzle = 5000;
         gp.Scale_ItemX = gp.Scale_ItemY = 1;
         gp.Scale_ObstacleX = gp.Scale_ObstacleY = 1;
         gp.Scale_Mission_ItemX = gp.Scale_Mission_ItemY = 0.6f;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -21,4 +22,20 @@ static class World
         Player.Reset(path);
         return path;
     }
+
+    // Starts the game as the host does (scenes, server stand-in, scene 0) in a fresh data folder,
+    // or in the given one, and plays until the title is up.
+    public static string Boot(string path = null)
+    {
+        path = path ?? NewFolder();
+        HostProgram.Boot(path);
+        Player.Run(3);
+        Assert.Equal("Title", SceneManager.GetActiveScene().name);
+        return path;
+    }
+
+    // A typed command of the host (click, tap, drag, key, wait, show), with its two seconds of play.
+    public static string Cmd(string line) => Commands.Run(line);
+
+    public static string Scene => SceneManager.GetActiveScene().name;
 }

@@ -36,7 +36,7 @@ namespace UTNotifications
         {
             CancelNotification(id);
             Scheduled.Add(new ScheduledNotification { id = id, title = title, text = text, triggerInSeconds = triggerInSeconds, scheduledAt = Time.realtimeSinceStartup });
-            Debug.Log("Notification " + id + " in " + triggerInSeconds + " s: " + title + " - " + text);
+            Debug.Log("Notification scheduled in " + triggerInSeconds + " s: " + title + " - " + text);
         }
 
         public void CancelNotification(int id) => Scheduled.RemoveAll(n => n.id == id);

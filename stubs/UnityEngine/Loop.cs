@@ -51,19 +51,24 @@ namespace UnityEngine
 
         public static void Frame()
         {
+            WaitRequests(); // a loopback request answers within the frame: runs stay deterministic
             Time.Advance();
             Input.NextFrame();
             var b = World.behaviours;
             for (int i = 0; i < b.Count; i++)
-                if (!b[i].started && World.Live(b[i])) { b[i].started = true; World.Call(b[i], "Start"); }
+                if (!b[i].started && World.Live(b[i]))
+                {
+                    b[i].started = true;
+                    if (World.Of(b[i]).start is MethodInfo start) World.Invoke(b[i], start, null);
+                }
             foreach (var mb in b.ToArray())
-                if (mb.started && World.Live(mb)) World.Call(mb, "Update");
+                if (World.Of(mb).update is MethodInfo update && mb.started && World.Live(mb)) World.Invoke(mb, update, null);
             Coroutines.Resume(false);
             if (TweenUpdate != null)
                 foreach (Action h in TweenUpdate.GetInvocationList())
                     try { h(); } catch (Exception e) { Debug.LogException(e); }
             foreach (var mb in b.ToArray())
-                if (mb.started && World.Live(mb)) World.Call(mb, "OnGUI");
+                if (World.Of(mb).onGUI is MethodInfo onGUI && mb.started && World.Live(mb)) World.Invoke(mb, onGUI, null);
             Coroutines.Resume(true);
             World.EndOfFrame();
         }
@@ -76,6 +81,18 @@ namespace UnityEngine
         internal static int hold, buildScene = -1;
         static readonly List<(Object o, double at)> doomed = new List<(Object, double)>();
         static readonly Dictionary<(Type, string), MethodInfo[]> methods = new Dictionary<(Type, string), MethodInfo[]>();
+        static bool dirty;
+
+        internal sealed class Messages { internal MethodInfo start, update, onGUI; }
+        static readonly Dictionary<Type, Messages> perType = new Dictionary<Type, Messages>();
+        internal static Messages Of(MonoBehaviour mb)
+        {
+            if (mb.msgs != null) return mb.msgs;
+            var t = mb.GetType();
+            if (!perType.TryGetValue(t, out var m))
+                perType[t] = m = new Messages { start = Pick(Methods(t, "Start"), 0), update = Pick(Methods(t, "Update"), 0), onGUI = Pick(Methods(t, "OnGUI"), 0) };
+            return mb.msgs = m;
+        }
 
         internal static void Clear()
         {
@@ -127,11 +144,11 @@ namespace UnityEngine
 
         internal static IEnumerable<Object> Found(Type type)
         {
-            foreach (var g in objects.ToArray())
+            foreach (var g in objects)
             {
-                if (g.destroyed || !g.activeInHierarchy) continue;
-                if (type.IsInstanceOfType(g)) yield return g;
-                foreach (var c in g.comps) if (type.IsInstanceOfType(c)) yield return c;
+                if (g.destroyed) continue;
+                if (type.IsInstanceOfType(g) && g.activeInHierarchy) yield return g;
+                foreach (var c in g.comps) if (type.IsInstanceOfType(c) && g.activeInHierarchy) yield return c;
             }
         }
 
@@ -161,7 +178,7 @@ namespace UnityEngine
 
         static MethodInfo Pick(MethodInfo[] m, int argc) { foreach (var x in m) if (x.GetParameters().Length == argc) return x; return null; }
 
-        static void Invoke(MonoBehaviour mb, MethodInfo m, object[] args)
+        internal static void Invoke(MonoBehaviour mb, MethodInfo m, object[] args)
         {
             try
             {
@@ -202,7 +219,7 @@ namespace UnityEngine
                         Call(mb, "OnDestroy");
                     }
                     c.go.comps.Remove(c);
-                    c.destroyed = true;
+                    c.destroyed = dirty = true;
                     Coroutines.Sweep();
                     break;
                 default:
@@ -221,7 +238,7 @@ namespace UnityEngine
                     if (active && mb.enabled) Call(mb, "OnDisable");
                     Call(mb, "OnDestroy");
                 }
-            g.destroyed = true;
+            g.destroyed = dirty = true;
             foreach (var c in g.comps) c.destroyed = true;
         }
 
@@ -234,6 +251,8 @@ namespace UnityEngine
                 foreach (var d in due) DestroyNow(d.o);
             }
             SceneManager.Process();
+            if (!dirty) return;
+            dirty = false;
             objects.RemoveAll(g => g.destroyed);
             behaviours.RemoveAll(b => b.destroyed);
         }

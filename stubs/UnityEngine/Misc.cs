@@ -73,17 +73,18 @@ namespace UnityEngine
             public Dictionary<string, string> Strings { get; set; } = new Dictionary<string, string>();
         }
         static Data data = new Data();
+        static readonly JsonSerializerOptions options = new JsonSerializerOptions { NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowNamedFloatingPointLiterals };
         static string FilePath => Application.persistentDataPath == null ? null : Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
 
         internal static void Load()
         {
             var f = FilePath;
-            data = f != null && File.Exists(f) ? JsonSerializer.Deserialize<Data>(File.ReadAllText(f)) : new Data();
+            data = f != null && File.Exists(f) ? JsonSerializer.Deserialize<Data>(File.ReadAllText(f), options) : new Data();
         }
         public static void Save()
         {
             var f = FilePath;
-            if (f != null) File.WriteAllText(f, JsonSerializer.Serialize(data));
+            if (f != null) File.WriteAllText(f, JsonSerializer.Serialize(data, options));
         }
         static void Remove(string key) { data.Ints.Remove(key); data.Floats.Remove(key); data.Strings.Remove(key); }
         public static void SetInt(string key, int value) { Remove(key); data.Ints[key] = value; Save(); }

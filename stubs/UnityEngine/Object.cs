@@ -64,7 +64,7 @@ namespace UnityEngine
         public bool activeSelf => active;
         internal bool IsAsset { get { for (var t = tr; t != null; t = t.par) if (t.go.asset) return true; return false; } }
         internal bool ActiveChain { get { for (var t = tr; t != null; t = t.par) if (!t.go.active) return false; return true; } }
-        public bool activeInHierarchy => ActiveChain && !IsAsset;
+        public bool activeInHierarchy { get { for (var t = tr; t != null; t = t.par) if (!t.go.active || t.go.asset) return false; return true; } }
 
         public void SetActive(bool value)
         {
@@ -157,6 +157,7 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool awoken, started;
+        internal World.Messages msgs;
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine);
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, c => c == routine);
         public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, c => c.body == routine);
