@@ -257,7 +257,7 @@ public static class Scenes
     }
 
     // ---------------------------------------------------------------- 2 StageSelect
-    static readonly float[] PathX = { -2f, -1f, 0f, 1f, 2f, 1f, 0f, -1f, -2f, -1f, 0f, 1f };
+    static readonly float[] PathX = { -1.2f, -0.6f, 0f, 0.6f, 1.2f, 0.6f, 0f, -0.6f, -1.2f, -0.6f, 0f, 0.6f };
 
     static GameObject StagePrefab(string name, float mirror)
     {

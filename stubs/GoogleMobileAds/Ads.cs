@@ -1,6 +1,7 @@
 // Stand-in for Google Mobile Ads (GoogleMobileAds.Api): no network; LoadAd raises OnAdLoaded on the
 // next frame, Show/Destroy keep their state in public fields and print one line. A shown
-// interstitial is closed by the player on the frame after it is shown (OnAdClosed).
+// interstitial is closed by the player on the frame after it is shown (OnAdClosed). Click (tests
+// only) is the player tapping the ad, which leaves the application (OnAdLeavingApplication).
 using System;
 using UnityEngine;
 
@@ -68,6 +69,8 @@ namespace GoogleMobileAds.Api
             showing = false;
             destroyed = true;
         }
+
+        public void Click() => OnAdLeavingApplication?.Invoke(this, EventArgs.Empty);
     }
 
     public class InterstitialAd
@@ -107,5 +110,7 @@ namespace GoogleMobileAds.Api
             loaded = false;
             destroyed = true;
         }
+
+        public void Click() => OnAdLeavingApplication?.Invoke(this, EventArgs.Empty);
     }
 }

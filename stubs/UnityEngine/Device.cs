@@ -87,7 +87,7 @@ namespace UnityEngine
             if (member == "startActivity") Console.WriteLine("Android " + member + " " + string.Join(" ", args.Select(Show)));
             if (t == typeof(string)) return member;
             if (t == typeof(AndroidJavaObject) && member != "getLaunchIntentForPackage") return new AndroidJavaObject(what + "." + member, false);
-            return t.IsValueType ? Activator.CreateInstance(t) : null;
+            return t.IsValueType && t != typeof(void) ? Activator.CreateInstance(t) : null;
         }
         void Record(string member, object[] args) => Calls.Add(what + "." + member + "(" + string.Join(", ", args.Select(Show)) + ")");
         static string Show(object a) => a?.ToString() ?? "null";

@@ -556,7 +556,7 @@ namespace UnityEngine
             if (nextTouches != null) { touchList = nextTouches; nextTouches = null; }
         }
 
-        public static Vector3 mousePosition => mouse;
+        public static Vector3 mousePosition => touchList.Length > 0 ? (Vector3)touchList[0].position : mouse; // a touch moves the simulated mouse, as on a device
         public static bool GetMouseButtonDown(int button) => button == 0 && down;
         public static bool GetMouseButtonUp(int button) => button == 0 && up;
         public static bool GetMouseButton(int button) => button == 0 && pressed;
