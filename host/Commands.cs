@@ -71,7 +71,11 @@ public static class Commands
             sb.AppendLine("no such button: " + target);
             return;
         }
-        Input.SetMouse(button.transform.position, false);
+        // A map button is pointed at on screen, through the map camera (UI is in screen units).
+        Vector3 at = button.transform.position;
+        MapCamera mc = button is GUIButton ? UnityEngine.Object.FindObjectOfType<MapCamera>() : null;
+        if (mc != null && mc.Camera != null) at = (at - mc.transform.position) * (Screen.height / 2f / mc.Camera.orthographicSize);
+        Input.SetMouse(at, false);
         Player.Frame();
         if (button is Button) {
             ((Button)button).OnPointerClick(new PointerEventData(EventSystem.current));

@@ -36,6 +36,7 @@ public static class HostProgram
         while (!Commands.QuitTyped && !Player.QuitRequested && (line = Console.ReadLine()) != null) {
             Commands.Run(line);
         }
+        Application.Quit();
         PlayerPrefs.Save();
         if (server != null) server.Dispose();
         return 0;

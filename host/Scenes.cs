@@ -197,6 +197,9 @@ public static class Scenes
         Img("bg", c, 0, 0, ScreenW, ScreenH);
         SocialManager social = Social();
         TitleController tc = Go("TitleController", null).AddComponent<TitleController>();
+        FileFromS3DonwLoader s3 = Go("FileFromS3DonwLoader", null).AddComponent<FileFromS3DonwLoader>();
+        s3.HostPath = (Environment.GetEnvironmentVariable("RIVER_SERVER_URL") ?? "").TrimEnd('/') + "/games/";
+        s3.attProperty = "Maps";
         tc.objTitleObjects = new[] { Anim(Img("logo", c, 0, 330, 560, 300).gameObject, "Title_Logo"), Anim(Img("monkey", c, 0, 40, 400, 400).gameObject, "Title_Monkey") };
         tc.txtVersion = Txt("txtVersion", c, 260, -610);
         tc.objPlayBnt = Btn("objPlayBnt", c, 0, -260, tc.StartStageSelect, 320, 130);

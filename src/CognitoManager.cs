@@ -667,7 +667,7 @@ public class CognitoManager : Singleton<CognitoManager> {
                 SetMoveCleardStage(level);
         }
 
-        SetStageInfo(level - 1, info);
+        SetStageInfo(level - 1, userData.stages[level - 1]);
     }
 
     public void SaveAchievements() {

@@ -57,7 +57,7 @@ public class FileFromS3DonwLoader : MonoBehaviour {
             }
         }
 
-        isDone = false;
+        isDone = true;
     }
 
     private IEnumerator OnGetAdnroidStreamingAssetData(string filePath, string exportLocation)

@@ -641,9 +641,9 @@ public class GamePlay : MonoBehaviour {
 					if (limit < 0)
 						break;
 					// Random.Range with int arguments excludes the upper bound, so the row drawn
-					// is below (j + 1) * (maxRow / 2).
-					int row = UnityEngine.Random.Range (i * Map.Instance.maxRow / 2, (j + 1) * (Map.Instance.maxRow / 2));
-					int col = UnityEngine.Random.Range (i * Map.Instance.maxCol / 2, (j + 1) * (Map.Instance.maxCol / 2));
+					// is below (i + 1) * (maxRow / 2).
+					int row = UnityEngine.Random.Range (i * Map.Instance.maxRow / 2, (i + 1) * (Map.Instance.maxRow / 2));
+					int col = UnityEngine.Random.Range (j * Map.Instance.maxCol / 2, (j + 1) * (Map.Instance.maxCol / 2));
 					Square square = Map.Instance.GetSquare (row, col);
  					if (square.CanRandomMove () && !randomSquare.Contains (square)) {
 						randomSquare.Add (square);

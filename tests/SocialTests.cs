@@ -42,9 +42,10 @@ public class SocialTests
     {
         ToStageSelect();
         World.Cmd("click bnt_setting");
-        string mail = Out("click bnt_contact");
+        string mail = Out("click bnt_contact").Split('\n').Single(l => l.StartsWith("OpenURL mailto:"));
         Assert.Contains("OpenURL mailto:support@studio.example?subject=FEEDBACK%2FSUGGESTION&body=", mail);
         Assert.Contains("Model%3A%20" + SystemInfo.deviceModel.Replace(" ", "%20"), mail);
+        Assert.Contains("OS%3A%20" + SystemInfo.operatingSystem.Replace(" ", "%20"), mail);
         Assert.Contains("Version%3A%201.0.0", mail);
         Assert.Contains("GID%3A%20" + Uri.EscapeDataString(CognitoManager.Instance.GetUserID()), mail);
         Assert.DoesNotContain("+", mail);
@@ -180,8 +181,6 @@ public class SocialTests
         Player.Frame();
         Input.SetTouches();
         float released = mc.transform.position.y;
-        Console.WriteLine("DBG start " + start + " released " + released);
-        for (int i = 0; i < 5; i++) { Player.Frame(); Console.WriteLine("DBG " + mc.transform.position + " " + Time.smoothDeltaTime); }
         Player.Run(1);
         Assert.True(mc.transform.position.y > released + 1);
         // A long drag the other way stops at the bottom edge of the bounds; sideways stays inside too.

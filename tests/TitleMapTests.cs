@@ -135,15 +135,21 @@ public class TitleMapTests
         Assert.True(Shown("objWindowPlay/star2"));
         Assert.False(Shown("objWindowPlay/star3"));
 
+        World.Cmd("click play_bnt_x");
+        show = World.Cmd("click level002/btn") + World.Cmd("show");
+        Assert.Contains("txtStageNumber: Stage 2", show);
+        Assert.Contains("count: 3 [crocodile]", show);
+        Assert.False(Shown("objWindowPlay/star1"));
+
         World.Cmd("click play_bnt_play");
         World.Cmd("wait 2");
         Assert.Equal("Game", World.Scene);
-        Assert.Equal(1, UnityEngine.Object.FindObjectOfType<GamePlay>().currentLevel);
+        Assert.Equal(2, UnityEngine.Object.FindObjectOfType<GamePlay>().currentLevel);
         Assert.Empty(Player.Exceptions);
     }
 
     [Fact]
-    public void HeartsCreditTimeAwayOnStartAndResumeAndChargeOneEvery1200Seconds()
+    public void HeartsCreditTimeAwayOnStartAndResumeAndChargeOneEvery1200SecondsUpToFive()
     {
         string path = World.Fresh();
         ObscuredPrefs.SetString("keyHearts", "2");
@@ -157,21 +163,27 @@ public class TitleMapTests
         Assert.Contains("txtHeartCount: 4", show);
         Assert.Matches("txtHeartTime: 16:[23]\\d", show);
 
-        float left = TimeManager.Instance.GetLifeTimer();
-        World.Cmd("wait " + (int)(left - 10));
+        GameObject tm = TimeManager.Instance.gameObject;
+        Action<double> away = seconds => {
+            tm.SendMessage("OnApplicationPause", true);
+            ObscuredPrefs.SetString("keyAppPauseDate", DateTime.UtcNow.AddSeconds(-seconds).ToString());
+            tm.SendMessage("OnApplicationPause", false);
+        };
+        Cm.SetHearts(3);
+        away(TimeManager.Instance.GetLifeTimer() - 5);
+        Assert.Equal(3, Cm.GetHearts());
+        World.Cmd("wait 5");
         Assert.Equal(4, Cm.GetHearts());
-        World.Cmd("wait 10");
-        Assert.Equal(5, Cm.GetHearts());
-        Assert.Contains("txtHeartTime: 20:00", World.Cmd("show"));
+        Assert.InRange(TimeManager.Instance.GetLifeTimer(), 1190, 1200);
+        Assert.Matches("txtHeartCount: 4\\s.*txtHeartTime: 19:5\\d", World.Cmd("show").Replace("\n", " "));
 
         Cm.SetHearts(1);
-        GameObject tm = TimeManager.Instance.gameObject;
-        tm.SendMessage("OnApplicationPause", true);
-        ObscuredPrefs.SetString("keyAppPauseDate", DateTime.UtcNow.AddSeconds(-2500).ToString());
-        tm.SendMessage("OnApplicationPause", false);
+        away(TimeManager.Instance.GetLifeTimer() + 1300);
         Assert.Equal(3, Cm.GetHearts());
-        Assert.InRange(TimeManager.Instance.GetLifeTimer(), 1098, 1101);
-        Assert.Contains("txtHeartCount: 3", World.Cmd("show"));
+        Assert.InRange(TimeManager.Instance.GetLifeTimer(), 1097, 1101);
+        away(10000);
+        Assert.Equal(5, Cm.GetHearts());
+        Assert.Contains("txtHeartTime: 20:00", World.Cmd("show"));
         Assert.Empty(Player.Exceptions);
     }
 }

@@ -98,6 +98,7 @@ namespace Facebook.Unity
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
         {
             const string err = "Graph API not available offline";
+            Debug.Log("Facebook: graph request " + query + " failed (offline)");
             callback?.Invoke(new Result { Error = err, RawResult = "{\"error\":\"" + err + "\"}" });
         }
 

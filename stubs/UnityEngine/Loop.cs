@@ -554,9 +554,10 @@ namespace UnityEngine
             }
             keys = nextKeys; nextKeys = new HashSet<KeyCode>();
             if (nextTouches != null) { touchList = nextTouches; nextTouches = null; }
+            if (touchList.Length > 0) mouse = touchList[0].position; // the first touch moves the simulated mouse, as on a device
         }
 
-        public static Vector3 mousePosition => touchList.Length > 0 ? (Vector3)touchList[0].position : mouse; // a touch moves the simulated mouse, as on a device
+        public static Vector3 mousePosition => mouse;
         public static bool GetMouseButtonDown(int button) => button == 0 && down;
         public static bool GetMouseButtonUp(int button) => button == 0 && up;
         public static bool GetMouseButton(int button) => button == 0 && pressed;
