@@ -111,7 +111,6 @@ public class ItemObstruction : Item
         // back; only the last layer leads to removal.
         if( topLayer > 0 ) {
             itemObject.gameObject.transform.DOScale( Vector3.zero, time ).OnComplete(()=>{
-                if( topLayer >= blockObjects.Count ) return;
                 GameObject.Destroy( blockObjects[topLayer] );
                 blockObjects.RemoveAt(topLayer);
                 itemObject.SetObjItem(blockObjects[topLayer-1]);

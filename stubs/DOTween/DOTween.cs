@@ -167,7 +167,8 @@ namespace DG.Tweening
         {
             float dt = Time.deltaTime;
             foreach (var t in tweens.ToArray())
-                if (t.active && !t.nested) t.Step(dt);
+                if (t.active && !t.nested)
+                    try { t.Step(dt); } catch (Exception e) { t.active = false; Debug.LogException(e); }
             tweens.RemoveAll(t => !t.active || t.nested);
         }
 
