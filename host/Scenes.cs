@@ -120,6 +120,20 @@ public static class Scenes
     }
 
     // A popup: inactive, with the Animator whose controller WindowControl reads.
+    // The jewel shop window of the map and of the game: a button per pack (named by its item id) and x.
+    static GameObject JewelShop(Transform c, Action<GameObject> buy, Action<GameObject> close)
+    {
+        Transform shop = Win("objWindowJewelShop", c, "Window_LTR", "Jewel Shop");
+        for (int i = 0; i < Packs.Length; i++) {
+            string[] p = Packs[i].Split(':');
+            GameObject b = Btn(p[0], shop, 0, 260 - i * 110, buy, 500, 100);
+            Tmp("jewels", b.transform, -120, 0, p[1]);
+            Tmp("price", b.transform, 150, 0, p[2]);
+        }
+        Btn("jewelshop_bnt_x", shop, 260, 390, () => close(shop.gameObject), 70, 70);
+        return shop.gameObject;
+    }
+
     static Transform Win(string name, Transform parent, string controller = "Window_LTR", string title = null)
     {
         GameObject go = Img(name, parent, 0, 0, 620, 880).gameObject;
@@ -347,15 +361,7 @@ public static class Scenes
         Btn("exit_bnt_x", end, 260, 390, () => sc.WindowClose(end.gameObject), 70, 70);
         sc.objWindowEnd = end.gameObject;
 
-        Transform shop = Win("objWindowJewelShop", c, "Window_LTR", "Jewel Shop");
-        for (int i = 0; i < Packs.Length; i++) {
-            string[] p = Packs[i].Split(':');
-            GameObject b = Btn(p[0], shop, 0, 260 - i * 110, sc.BuyItem, 500, 100);
-            Tmp("jewels", b.transform, -120, 0, p[1]);
-            Tmp("price", b.transform, 150, 0, p[2]);
-        }
-        Btn("jewelshop_bnt_x", shop, 260, 390, () => sc.WindowClose(shop.gameObject), 70, 70);
-        sc.objWindowJewelShop = shop.gameObject;
+        sc.objWindowJewelShop = JewelShop(c, sc.BuyItem, sc.WindowClose);
 
         Transform heart = Win("objWindowChargeHeart", c, "Window_LTR", "More Lives");
         string[] hearts = { "5hearts:9", "10hearts:16", "20hearts:28" };
@@ -364,10 +370,10 @@ public static class Scenes
             Tmp("price", Btn(h[0], heart, (i - 1) * 190, 60, sc.BuyHearts, 170, 200).transform, 0, -70, h[1]);
         }
         Btn("heart_bnt_get", heart, 0, -200, sc.OnMenuClicked);
-        Btn("heart_bnt_shop", heart, 0, -310, () => sc.WindowOpen(shop.gameObject));
+        Btn("heart_bnt_shop", heart, 0, -310, () => sc.WindowOpen(sc.objWindowJewelShop));
         Btn("heart_bnt_x", heart, 260, 390, sc.OnMenuClicked, 70, 70);
         sc.objWindowChargeHeart = heart.gameObject;
-        Btn("jewel_bnt_plus", c, 280, 590, () => sc.WindowOpen(shop.gameObject), 50, 50);
+        Btn("jewel_bnt_plus", c, 280, 590, () => sc.WindowOpen(sc.objWindowJewelShop), 50, 50);
 
         Transform more = Win("objWindowMoregames", c, "Window_LTR", "More Games");
         Transform links = Go("links", more).transform;
@@ -616,15 +622,7 @@ public static class Scenes
         Btn("success_bnt_next", success, 180, -250, gp.Clicked, 160, 90);
         ui.objWindowSuccess = success.gameObject;
 
-        Transform shop = Win("objWindowJewelShop", c, "Window_LTR", "Jewel Shop");
-        for (int i = 0; i < Packs.Length; i++) {
-            string[] p = Packs[i].Split(':');
-            GameObject b = Btn(p[0], shop, 0, 260 - i * 110, ui.BuyJewels, 500, 100);
-            Tmp("jewels", b.transform, -120, 0, p[1]);
-            Tmp("price", b.transform, 150, 0, p[2]);
-        }
-        Btn("jewelshop_bnt_x", shop, 260, 390, () => ui.WindowClose(shop.gameObject), 70, 70);
-        ui.objWindowJewelShop = shop.gameObject;
+        ui.objWindowJewelShop = JewelShop(c, ui.BuyJewels, ui.WindowClose);
 
         Transform buy = Win("objWindowItemBuy", c, "Window_LTR");
         Tmp("txt_title", buy, 0, 380);
