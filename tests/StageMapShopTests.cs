@@ -13,13 +13,8 @@ public class StageMapShopTests
 {
     static CognitoManager Cm => CognitoManager.Instance;
 
-    // The map's per-session counters (static in SelectController) start as in a new app session.
     static void ToMap()
     {
-        foreach (var f in new[] { "countPopup", "countMoreGame", "bRateus" }) {
-            FieldInfo fi = typeof(SelectController).GetField(f, BindingFlags.NonPublic | BindingFlags.Static);
-            fi.SetValue(null, fi.FieldType == typeof(bool) ? (object)false : 0);
-        }
         World.Boot();
         World.Cmd("click objPlayBnt");
         Assert.Equal("StageSelect", World.Scene);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -28,6 +29,11 @@ static class World
     public static string Boot(string path = null)
     {
         path = path ?? NewFolder();
+        // A start is a new app session: the map's per-session counters (static) start over.
+        foreach (var f in new[] { "countPopup", "countMoreGame", "bRateus" }) {
+            FieldInfo fi = typeof(SelectController).GetField(f, BindingFlags.NonPublic | BindingFlags.Static);
+            fi.SetValue(null, fi.FieldType == typeof(bool) ? (object)false : 0);
+        }
         HostProgram.Boot(path);
         Player.Run(3);
         Assert.Equal("Title", SceneManager.GetActiveScene().name);

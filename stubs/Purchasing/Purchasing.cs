@@ -136,11 +136,10 @@ namespace UnityEngine.Purchasing
         static bool payNext;
         static int transactions;
         internal static int generation;
-        internal static readonly HashSet<string> issued = new HashSet<string>();
 
         static TestStore()
         {
-            Player.OnReset += () => { payNext = false; issued.Clear(); generation++; };
+            Player.OnReset += () => { payNext = false; generation++; };
         }
 
         // For tests only: the next purchase is paid instead of declined.
@@ -175,7 +174,6 @@ namespace UnityEngine.Purchasing
             {
                 { "Store", "TestStore" }, { "TransactionID", tx }, { "Payload", payload }
             });
-            issued.Add(product.receipt);
             Debug.Log("Purchase paid (test store): " + product.definition.id);
             listener.ProcessPurchase(new PurchaseEventArgs(product));
         }

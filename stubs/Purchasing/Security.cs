@@ -1,10 +1,7 @@
 // Stand-in for Unity IAP receipt validation (UnityEngine.Purchasing.Security) and the generated
 // obfuscated key classes (GooglePlayTangle, AppleTangle), which hold no keys: their data is empty.
-// With no keys no store receipt can be verified, so Validate refuses every receipt
-// (IAPSecurityException) except one this process's TestStore issued for this bundle id.
+// With no keys no store receipt can be verified, so Validate refuses every receipt (IAPSecurityException).
 using System;
-using System.Collections.Generic;
-using System.Text.Json;
 
 namespace UnityEngine.Purchasing.Security
 {
@@ -49,32 +46,11 @@ namespace UnityEngine.Purchasing.Security
 
     public class CrossPlatformValidator
     {
-        readonly string bundleId;
-
-        public CrossPlatformValidator(byte[] googlePublicKey, byte[] appleRootCert, string appBundleId)
-        {
-            bundleId = appBundleId;
-        }
+        public CrossPlatformValidator(byte[] googlePublicKey, byte[] appleRootCert, string appBundleId) { }
 
         public IPurchaseReceipt[] Validate(string unityIAPReceipt)
         {
-            if (string.IsNullOrEmpty(unityIAPReceipt) || !TestStore.issued.Contains(unityIAPReceipt))
-                throw new IAPSecurityException("Receipt cannot be verified");
-            using (var doc = JsonDocument.Parse(unityIAPReceipt))
-            {
-                var payload = JsonSerializer.Deserialize<Dictionary<string, string>>(doc.RootElement.GetProperty("Payload").GetString());
-                if (payload["packageName"] != bundleId)
-                    throw new IAPSecurityException("Receipt is for another application: " + payload["packageName"]);
-                return new IPurchaseReceipt[]
-                {
-                    new GooglePlayReceipt
-                    {
-                        productID = payload["productId"],
-                        purchaseToken = payload["purchaseToken"],
-                        purchaseState = GooglePurchaseState.Purchased
-                    }
-                };
-            }
+            throw new IAPSecurityException("Receipt cannot be verified");
         }
     }
 }
