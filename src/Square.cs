@@ -246,40 +246,30 @@ public class Square
 		if (IsTop()) {
 			return this;
 		}
-		Square up = Map.Instance.GetSquare(row + 1, col);
-		if (up.CanMoveItemOut()) {
-			return up;
-		}
-		if (up.CanMoveItemIn()) {
-			Square found = SearchFrom(up, path);
-			if (found != null) {
-				return found;
-			}
-		}
-		if (!IsDiagonalDrop()) {
-			return null;
+		Square found = SearchFrom(Map.Instance.GetSquare(row + 1, col), path);
+		if (found != null || !IsDiagonalDrop()) {
+			return found;
 		}
 		Square[] sides = { Map.Instance.GetSquare(row + 1, col - 1), Map.Instance.GetSquare(row + 1, col + 1) };
 		foreach (Square side in sides) {
-			if (side == null) {
-				continue;
-			}
-			if (side.CanMoveItemOut()) {
-				return side;
-			}
-			if (side.CanMoveItemIn()) {
-				Square found = SearchFrom(side, path);
-				if (found != null) {
-					return found;
-				}
+			found = side == null ? null : SearchFrom(side, path);
+			if (found != null) {
+				return found;
 			}
 		}
 		return null;
 	}
 
-	// Searches on from an empty square; its top (a new item) counts as this square's own top.
+	// The square above: its item falls in, or, when it is empty, the search goes on from it; its top
+	// (a new item) counts as this square's own top.
 	Square SearchFrom( Square next, List<Vector3> path )
 	{
+		if (next.CanMoveItemOut()) {
+			return next;
+		}
+		if (!next.CanMoveItemIn()) {
+			return null;
+		}
 		List<Vector3> subPath = new List<Vector3>();
 		Square found = next.SearchSource(subPath);
 		if (found == null) {
