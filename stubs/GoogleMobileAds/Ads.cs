@@ -36,15 +36,13 @@ namespace GoogleMobileAds.Api
         }
     }
 
-    public class BannerView
+    // What both kinds of ad share: loading on the next frame, the loaded/destroyed state, the click.
+    public abstract class Ad
     {
-        public readonly AdPosition position;
-        public bool loaded, showing, destroyed;
+        public bool loaded, destroyed;
 
         public event EventHandler<EventArgs> OnAdLoaded;
         public event EventHandler<EventArgs> OnAdLeavingApplication;
-
-        public BannerView(string adUnitId, AdSize adSize, AdPosition position) { this.position = position; }
 
         public void LoadAd(AdRequest request)
         {
@@ -55,6 +53,16 @@ namespace GoogleMobileAds.Api
                 OnAdLoaded?.Invoke(this, EventArgs.Empty);
             });
         }
+
+        public void Click() => OnAdLeavingApplication?.Invoke(this, EventArgs.Empty);
+    }
+
+    public class BannerView : Ad
+    {
+        public readonly AdPosition position;
+        public bool showing;
+
+        public BannerView(string adUnitId, AdSize adSize, AdPosition position) { this.position = position; }
 
         public void Show()
         {
@@ -69,32 +77,17 @@ namespace GoogleMobileAds.Api
             showing = false;
             destroyed = true;
         }
-
-        public void Click() => OnAdLeavingApplication?.Invoke(this, EventArgs.Empty);
     }
 
-    public class InterstitialAd
+    public class InterstitialAd : Ad
     {
-        public bool loaded, destroyed;
         public int shownCount;
 
-        public event EventHandler<EventArgs> OnAdLoaded;
         public event EventHandler<EventArgs> OnAdClosed;
-        public event EventHandler<EventArgs> OnAdLeavingApplication;
 
         public InterstitialAd(string adUnitId) { }
 
         public bool IsLoaded() => loaded && !destroyed;
-
-        public void LoadAd(AdRequest request)
-        {
-            NextFrame.Run(() =>
-            {
-                if (destroyed) return;
-                loaded = true;
-                OnAdLoaded?.Invoke(this, EventArgs.Empty);
-            });
-        }
 
         public void Show()
         {
@@ -110,7 +103,5 @@ namespace GoogleMobileAds.Api
             loaded = false;
             destroyed = true;
         }
-
-        public void Click() => OnAdLeavingApplication?.Invoke(this, EventArgs.Empty);
     }
 }
