@@ -29,6 +29,19 @@ public class CloudTests
 
     static string Pref(string key) => ObscuredPrefs.GetString(key);
 
+    // Names the types as the game's earlier (Unity) build wrote them: the scripts in Assembly-CSharp, List<> in mscorlib.
+    class EarlierBuildNames : System.Runtime.Serialization.SerializationBinder
+    {
+        const string Scripts = "Assembly-CSharp, Version=0.0.0.0, Culture=neutral, PublicKeyToken=null";
+        public override void BindToName(Type type, out string assemblyName, out string typeName)
+        {
+            assemblyName = typeName = null;
+            if (type == typeof(StageInfo)) { assemblyName = Scripts; typeName = "StageInfo"; }
+            if (type == typeof(List<StageInfo>)) { assemblyName = "mscorlib"; typeName = "System.Collections.Generic.List`1[[StageInfo, " + Scripts + "]]"; }
+        }
+        public override Type BindToType(string assemblyName, string typeName) => null;
+    }
+
     static void Play(string button)
     {
         World.Cmd("click " + button);
@@ -100,7 +113,7 @@ public class CloudTests
         ObscuredPrefs.SetInt("CurrentStage", 3);
         var ms = new MemoryStream();
 #pragma warning disable SYSLIB0011
-        new BinaryFormatter().Serialize(ms, Enumerable.Range(0, 3).Select(i => new StageInfo { isOpened = true, star = 3, score = 900 }).ToList());
+        new BinaryFormatter { Binder = new EarlierBuildNames() }.Serialize(ms, Enumerable.Range(0, 3).Select(i => new StageInfo { isOpened = true, star = 3, score = 900 }).ToList());
 #pragma warning restore SYSLIB0011
         ObscuredPrefs.SetString("StageData", Convert.ToBase64String(ms.ToArray()));
         string local = Path.Combine(p, "cognito_local.json");
