@@ -1,5 +1,5 @@
 // Start program: the scenes and Resources prefabs Unity would load from the project's scene and prefab
-// files, built in code (objects, components, inspector values, button wiring; blank placeholder sprites).
+// files, built in code (objects, components, inspector values, button wiring; blank placeholder sprites and sound clips).
 using System;
 using UnityEngine;
 using UnityEngine.UI;
@@ -37,6 +37,8 @@ public static class Scenes
         Resources.Register("Prefabs/window/mission_goal", MissionPrefab("mission_goal"));
         Resources.Register("Prefabs/window/mission_fail", MissionPrefab("mission_fail", "top_check", "top_check_x"));
         Resources.Register("Prefabs/window/mission_stageselect", MissionPrefab("mission_stageselect"));
+        foreach (string[] sounds in new[] { SoundEffect.Explosion, SoundEffect.Drop, SoundEffect.Combo, SoundEffect.Special, SoundEffect.Button, SoundEffect.Title, SoundEffect.BackGround })
+            foreach (string sound in sounds) Resources.Register("Sounds/" + sound, new AudioClip { name = sound });
     }
 
     // ---------------------------------------------------------------- building blocks

@@ -111,6 +111,7 @@ public class BoardTests
         Assert.False(AnyLine());
         Swap(0, 3, 0, 2);
         Assert.Equal(24, Moves);
+        Assert.True(World.Playing("explosion"));
         Assert.True(Got(MissionType.score) >= 3 * 500 + 500);
         Assert.True(Got(MissionType.red) >= 3);
         Assert.DoesNotContain(All(), s => reds.Contains(s.GetItem()));

@@ -247,10 +247,9 @@ public class GameEndTests
         string path = World.NewFolder();
         System.Func<AudioSource> boot = () => {
             HostProgram.Boot(path);
-            Resources.Register("Sounds/bgm_game", new AudioClip());
             Player.Run(3);
             Play(1);
-            return Object.FindObjectsOfType<AudioSource>().Single(a => a.clip != null);
+            return Object.FindObjectsOfType<AudioSource>().Single(a => a.clip.name == "bgm_game");
         };
         AudioSource music = boot();
         Assert.True(music.isPlaying);

@@ -27,6 +27,7 @@ public class ScenesTests
         Assert.Contains("text level001/txtLevel: 1", show);
         Assert.EndsWith(", level001/btn", show.Split('\n').First(l => l.StartsWith("buttons:")).TrimEnd());
         Assert.Equal(GameObject.Find("level001").transform.position, GameObject.Find("cursor").transform.position);
+        Assert.True(World.Playing("bgm_stageselect"));
         Assert.Empty(Player.Exceptions);
     }
 

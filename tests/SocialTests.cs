@@ -222,7 +222,7 @@ public class SocialTests
         Player.Run(3);
         Assert.Equal("16.7 ms (60 fps)", GUI.LastLabel);
 
-        foreach (string s in SoundEffect.Explosion.Concat(SoundEffect.Special)) Resources.Register("Sounds/" + s, new AudioClip { name = s });
+        Scenes.Register();
         AnimationEvent ae = new GameObject("ae").AddComponent<AnimationEvent>();
         var calls = new (Action call, string sound)[] {
             (ae.StickSoundShake, "feelerrelease"), (ae.StickSoundExplosion, "explosion_big"), (ae.SpoonSoundPong, "magic-sfx"),

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -44,4 +45,6 @@ static class World
     public static string Cmd(string line) => Commands.Run(line);
 
     public static string Scene => SceneManager.GetActiveScene().name;
+
+    public static bool Playing(string clip) => UnityEngine.Object.FindObjectsOfType<AudioSource>().Any(a => a.isPlaying && a.clip.name == clip);
 }
