@@ -3,7 +3,7 @@ using Xunit;
 public class LevelDataTests
 {
     [Fact]
-    public void Level1MapGivesMovesBoardAndMissions()
+    public void EveryLevelMapGivesMovesBoardAndMissions()
     {
         World.Fresh();
         LevelData.LoadDataFromLocalJSON(1);
@@ -14,5 +14,12 @@ public class LevelDataTests
         Assert.Equal(15, LevelData.GetMission(MissionType.red).amount);
         Assert.Equal(2, LevelData.requestMissions.Count);
         Assert.Equal(64, LevelData.LoadMapData.Length);
+
+        for (int level = 1; level <= 732; level++) {
+            LevelData.LoadDataFromLocalJSON(level);
+            Assert.True(LevelData.limitMoves > 0, "moves of level " + level);
+            Assert.True(LevelData.maxRow > 0 && LevelData.LoadMapData.Length == LevelData.maxRow * LevelData.maxCol, "board of level " + level);
+            Assert.True(LevelData.GetMission(MissionType.score).amount > 0 && LevelData.requestMissions.Count > 1, "missions of level " + level);
+        }
     }
 }
