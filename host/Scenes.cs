@@ -435,11 +435,11 @@ public static class Scenes
     }
 
     // ---------------------------------------------------------------- 3 Game
-    static GameObject PuzzlePrefab(string name, bool withItem)
+    static GameObject PuzzlePrefab(string name)
     {
         GameObject root = Prefab("puzzle_" + name);
         root.AddComponent<RectTransform>().sizeDelta = new Vector2(78, 78);
-        if (withItem) ItemVisual("item", root.transform);
+        ItemVisual("item", root.transform);
         Txt("point", root.transform, 0, 0, "", false);
         root.AddComponent<ItemObject>();
         return root;
@@ -529,7 +529,7 @@ public static class Scenes
         gp.puzzleObjects = new GameObject[9];
         for (int i = 0; i < 9; i++) {
             ItemType type = (ItemType)i;
-            gp.puzzleObjects[i] = Asset("puzzle_" + type, () => PuzzlePrefab(type.ToString(), type != ItemType.crocodile));
+            gp.puzzleObjects[i] = Asset("puzzle_" + type, () => PuzzlePrefab(type.ToString()));
         }
         gp.obstracleObjects = new GameObject[3];
         for (int i = 0; i < 3; i++) {

@@ -188,14 +188,16 @@ public class AchievementsManager : Singleton<AchievementsManager>
 		}
 
 		// 로그인 상태가 아니거나 모든 업적을 달성한 경우는 업적 갱신을 호출하지 않는다. 
-		if( Social.localUser.authenticated && temp.unlockGrade < achievementList.Count )
+		// Every unclaimed tier is checked, so a tier crossed before the one below it is claimed is
+		// still reported.
+		for( int grade = temp.unlockGrade; Social.localUser.authenticated && grade < achievementList.Count; ++grade )
 		{
 			// 다음 업적 조건이 현재 카운트에서 달성 되었는지 확인
-			int prevunlockcount = prevCount / achievementList[ temp.unlockGrade ].countToUnlock;
+			int prevunlockcount = prevCount / achievementList[ grade ].countToUnlock;
 			// The integer division gives 0 while below the threshold and 1 or more once past it.
 			// With a threshold of 10, going from 9 to 10 gives 0 then 1, so the platform is told
 			// only on the crossing.
-			int unlockcount = temp.count / achievementList[ temp.unlockGrade ].countToUnlock;
+			int unlockcount = temp.count / achievementList[ grade ].countToUnlock;
 			
 			// The report goes out only on the transition. If the user was signed out at that
 			// moment, it is not sent again until the count drops below the threshold and crosses
@@ -203,11 +205,11 @@ public class AchievementsManager : Singleton<AchievementsManager>
 			if( prevunlockcount == 0 && 1 <= unlockcount )
 			{			
 				// 업적 달성 여부, 성공/실패 (업적이 정의되지 않은 경우는 실패 리턴)
-				string achiveid = achievementList[ temp.unlockGrade ].achID;
+				string achiveid = achievementList[ grade ].achID;
 
 				if(! string.IsNullOrEmpty(achiveid))
 					Social.ReportProgress( 
-						achievementList[temp.unlockGrade].achID, 
+						achievementList[grade].achID, 
 						100f, 
 						delegate( bool bSuccess ){
 				               	} 

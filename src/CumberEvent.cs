@@ -68,7 +68,7 @@ public class CumberEvent
 		if(combers.Count == 0)
 		{
 		// With no lava on the board yet, each row tries random columns and stops at the first
-		// square that can give up its item. The target may stay null if no such square is hit.
+		// square that can give up its item. The target is null if no such square is hit.
 		for(int row=0;row<Map.Instance.maxRow;row++)
 		{
 			for(int col=0;col<Map.Instance.maxCol;col++)
@@ -85,6 +85,8 @@ public class CumberEvent
 			if ( bExistTarget == true )
 				break;
 		}
+		if ( bExistTarget == false )
+			target = null;
 		}
 		else
 		{
@@ -157,13 +159,14 @@ public class CumberEvent
 			}		
 		}
 		
-		// Each bag jumps to a random free square. This runs out of targets if there are more bags
-		// than free squares.
+		// Each bag jumps to a random free square. Once no free square is left, the other bags stay.
 		int count = combers.Count;
 		Square prevSquare = null;
 		
 		for(int i=0;i<count;i++)
 		{
+			if(targetList.Count == 0)
+				break;
 			target = targetList[Random.Range(0, targetList.Count)];
 			// The chosen square is taken out of the list so two bags cannot land on the same
 			// square.

@@ -7,7 +7,7 @@ public class FileFromS3DonwLoader : MonoBehaviour {
     public static FileFromS3DonwLoader Instance;
 
     private const string TAG = "FileFromS3Loader::";
-    public string HostPath = "http://cdn.example/games/";
+    public string HostPath = "https://cdn.example/games/";
 
     private string m_BaseURL;
 

@@ -14,6 +14,7 @@ public class GameLoader : MonoBehaviour {
     private readonly string keyGameCetnerLogined = "GameCetnerLogined";
 
     private bool isFBLoginProcDone = false;
+    private bool isFBInitProcDone = false;
     #endregion
 
     void Awake () {
@@ -33,7 +34,8 @@ public class GameLoader : MonoBehaviour {
 
         InitGameCenter();
 
-        while(!FB.IsInitialized)
+        // A failed init ends the wait too; the game then goes on without Facebook.
+        while(!FB.IsInitialized && !isFBInitProcDone)
         {
             yield return null;
         }
@@ -76,6 +78,7 @@ public class GameLoader : MonoBehaviour {
     }
 
     private void InitCallback () {
+        isFBInitProcDone = true;
         if (FB.IsInitialized) {
             // Signal an app activation App Event
             FB.ActivateApp();

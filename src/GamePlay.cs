@@ -189,9 +189,6 @@ public class GamePlay : MonoBehaviour {
 
 	public void StartLevel(int level)
 	{
-		// A life is spent every time a level starts, including each automatic test run.
-		ReduceHeartCount ();
-
 		RectTransform outSquire = imgBackGround.transform.parent.transform.GetComponent<RectTransform> ();
 		// Places the background at a random offset that stays inside the visible frame on both
 		// axes.
@@ -217,6 +214,8 @@ public class GamePlay : MonoBehaviour {
 			}
 			METestCount--;
 		}
+		// A life is spent every time a level starts, including each automatic test run.
+		ReduceHeartCount ();
 		LimitMoves = LevelData.limitMoves;
 		Map.Instance.maxCol = LevelData.maxCol;
 		Map.Instance.maxRow = LevelData.maxRow;

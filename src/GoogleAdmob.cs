@@ -95,8 +95,8 @@ public class GoogleAdmob : Singleton<GoogleAdmob> {
         {
             CountInterstitial = 0;
 
-            // With no interstitial object yet, one is requested and shown when it loads.
-            if( interstitial == null )
+            // With no interstitial loaded yet, one is requested and shown when it loads.
+            if( interstitial == null || !interstitial.IsLoaded() )
                 RequestInterstitial( true );
             else
             {
@@ -112,6 +112,7 @@ public class GoogleAdmob : Singleton<GoogleAdmob> {
 
         if(interstitial != null)
             interstitial.Destroy();
+        interstitial = null;
     }
 
     /// <summary>
@@ -194,7 +195,9 @@ public class GoogleAdmob : Singleton<GoogleAdmob> {
 
     private void HandleInterstitialClosing(object sender, EventArgs args)
     {
-        // Preloads the next ad without showing it, ready for the next fourth call.
+        // A shown interstitial cannot load again: it is destroyed, and the next ad is preloaded
+        // without showing it, ready for the next fourth call.
+        HideInterstitial();
         RequestInterstitial( false );
     }
 

@@ -269,12 +269,11 @@ public class ItemNormal : Item
         }
         set
         {
-            // The cap tests the stored value before assignment, while the label always shows the
-            // new value.
-            if(point <= GamePlay.Instance.maxPointPerItem)
+            // A value above the cap is refused; the label shows the stored point.
+            if(value <= GamePlay.Instance.maxPointPerItem)
                 point = value;
 
-            itemObject.SetPoint( value );
+            itemObject.SetPoint( point );
         }
     }
     //

@@ -93,9 +93,11 @@ public class ItemObject : MonoBehaviour
 
     public void SetObjItem( GameObject _objitem )
     {
-        // Renamed to "item" below so Init binds the new visual.
+        // Renamed to "item" below so Init binds the new visual; the old one, destroyed only at the
+        // end of the frame, loses the name so Init cannot find it.
         if ( objItem ) {
             Destroy( objItem );
+            objItem.name = string.Empty;
         }
         _objitem.transform.SetParent( transform );
         _objitem.name = "item";

@@ -594,8 +594,8 @@ public class Map:MonoBehaviour{
 	}
 		
 	/// <summary>
-	/// Two rolls. The first sends the pick to the mission pool with `probability` percent odds,
-	/// otherwise to the common pool. The second walks the cumulative weights of that pool.
+	/// Two rolls. The first sends the pick to the mission pool, if it has any entry, with `probability`
+	/// percent odds, otherwise to the common pool. The second walks the cumulative weights of that pool.
 	/// </summary>
 	private ItemType GetItemProbability(int probability)
 	{
@@ -603,7 +603,7 @@ public class Map:MonoBehaviour{
 		List<Puzzle> puzzles = null;
 		
 		//2. random <  puzzleProbability //추가로 아이템 생성하는 함수 
-		if(random >= probability){
+		if(random >= probability || missionPuzzles.Count == 0){
 			puzzles = commonPuzzles;
 		} else {
 			puzzles = missionPuzzles;
@@ -624,10 +624,10 @@ public class Map:MonoBehaviour{
 				return puzzles[i].type;
 			}
 		}
-		// Reached only when the chosen pool's weights add up to zero. The type is then taken by
-		// casting a pool index to ItemType.
+		// Reached only when the chosen pool's weights add up to zero. The type is then one of the
+		// pool's, picked evenly.
 		random = Random.Range(0, puzzles.Count);
-		return (ItemType)random;
+		return puzzles[random].type;
 	}
 
 	// 특수퍼즐사용할때 아이템만들어주는 확률 */
@@ -1059,12 +1059,12 @@ public class Map:MonoBehaviour{
 							}
 							subCombines.Add(neighbor.GetItem());
 						} else {
-							// Setting col to the first square that breaks the run, followed by the
-							// loop's col++, moves the next check past that square.
-							col = i;
 							break;
 						}
 					}
+					// Setting col to the first square after the run (or past the right edge),
+					// followed by the loop's col++, moves the next check past that square.
+					col += subCombines.Count;
 					SetCombine(combines, subCombines, square, false);
 					subCombines.Clear();
 				}
@@ -1106,10 +1106,10 @@ public class Map:MonoBehaviour{
 							}
 							subCombines.Add(neighbor.GetItem());
 						} else {
-							row = i;
 							break;
 						}
 					}
+					row += subCombines.Count;
 					SetCombine(combines, subCombines, crossSquare, crossfound);
 					subCombines.Clear();
 					crossfound = false;

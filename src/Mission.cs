@@ -162,7 +162,7 @@ public class Mission
     {
         if (null != mCheckBox)
         {
-            mCheckBox.transform.FindChild("top_check").gameObject.SetActive(bSucess);
+            mCheckBox.SetActive(bSucess);
         }
     }
 

@@ -202,8 +202,8 @@ public class MissionManager
     {
         Mission mission = GetMission(missionType);
         Mission mission2 = LevelData.GetMission(missionType);
-        // Strictly greater than the target, unlike IsWin and SetPoint, which accept equal.
-        return mission != null && mission2 != null && mission2.amount < mission.amount;
+        // Reaching the target counts, as in IsWin and SetPoint.
+        return mission != null && mission2 != null && mission2.amount <= mission.amount;
     }
 
     public int GetMissionCount()

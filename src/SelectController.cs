@@ -516,10 +516,6 @@ public class SelectController : MonoBehaviour
 
     private IEnumerator OnWindowOpen(GameObject obj)
     {
-        // Set state.
-        selectState = SelectState.POPUP;
-        // Turn on alpha_window.
-        alpha_window.SetActive(true);
         // If another window opened, close it first.
         if( objCurrentWindow != null )
         {
@@ -527,6 +523,10 @@ public class SelectController : MonoBehaviour
             // objCurrentWindow is replaced.
             yield return StartCoroutine(OnWindowClose(objCurrentWindow, string.Empty));
         }
+        // Set state, after the close above has reset it.
+        selectState = SelectState.POPUP;
+        // Turn on alpha_window.
+        alpha_window.SetActive(true);
 
         objCurrentWindow = obj;
 

@@ -38,8 +38,9 @@ public class TimeManager : Singleton<TimeManager>
     {
         bUnlimited = RiverPurchaseManager.Instance.IsPurchaedNonComsumable();
         // Loaded before ResumeProcess so offline time is subtracted from the remaining time saved
-        // at the last run.
-        lifeTimer = ObscuredPrefs.GetFloat(keyLifeTime);
+        // at the last run; with none saved the timer starts at a full charge.
+        if (ObscuredPrefs.HasKey(keyLifeTime))
+            lifeTimer = ObscuredPrefs.GetFloat(keyLifeTime);
         RiverLogger.Log("lifeTimer Loading = " + lifeTimer);
         ResumeProcess();
     }

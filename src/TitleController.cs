@@ -62,13 +62,10 @@ public class TitleController : MonoBehaviour
                 try
                 {
                     string strVersion = (string)itemDict["Version"];
-                    // Dots are stripped and the digits compared as one integer, e.g. "1.2.10"
-                    // becomes 1210 and "1.3.0" becomes 130, so the check only orders versions
-                    // whose parts keep the same digit count.
-                    strVersion = strVersion.Replace(".", string.Empty);
-                    int iServerVer = int.Parse(strVersion);
+                    // Compared part by part, so "1.2.10" is newer than "1.2.9".
+                    Version iServerVer = new Version(strVersion);
 
-                    int iClientver = int.Parse(Application.version.Replace(".", string.Empty));
+                    Version iClientver = new Version(Application.version);
                     if (iClientver < iServerVer)
                     {
                         // When the server requires a newer version, the update window is shown and

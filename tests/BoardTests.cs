@@ -118,6 +118,14 @@ public class BoardTests
         Assert.All(reds, i => Assert.True(Obj(i) == null));
         Full();
         Assert.Contains("text mission_top(Clone)/point: " + Got(MissionType.red) + "/15", World.Cmd("show"));
+
+        // Exactly the goal: done, with its check box shown until it is turned off.
+        MissionManager.Instance.AddScore(15 - Got(MissionType.red) - 1, MissionType.red);
+        Mission red = MissionManager.Instance.GetMission(MissionType.red);
+        Assert.True(MissionManager.Instance.GetSuccess(MissionType.red));
+        Assert.True(red.mCheckBox.activeSelf);
+        red.SetCheckBox(false);
+        Assert.False(red.mCheckBox.activeSelf);
         Assert.Empty(Player.Exceptions);
     }
 
@@ -202,6 +210,21 @@ public class BoardTests
         Assert.DoesNotContain(All(), q => reds.Contains(q.GetItem()));
         Assert.Equal(22, Moves);
 
+        // A run of four that reaches the right edge or the top, found after a drop, counts once.
+        Gp.neighborPointProbability = 0;
+        foreach (bool across in new[] { true, false }) {
+            Fill();
+            for (int i = 4; i < 8; i++) if (across) Put(7, i, ItemType.red); else Put(i, 7, ItemType.red);
+            Player.Frame();
+            Random.InitState(7);
+            score = Got(MissionType.score);
+            int rounds = Gp.explosionCount;
+            M.StartCoroutine(M.CheckCombine());
+            Player.Run(6);
+            Assert.Equal(1, Gp.explosionCount - rounds);
+            Assert.Equal(4 * 500 + 1500, Got(MissionType.score) - score);
+        }
+
         Assert.Empty(Player.Exceptions);
     }
 
@@ -236,6 +259,7 @@ public class BoardTests
         Play(2);
         Item croc = Sq(0, 1).GetItem();
         Assert.Equal(ItemType.crocodile, croc.itemType);
+        Assert.Equal("crocodile_3", Top(croc));
         foreach (string left in new[] { "crocodile_2", "crocodile_1", null }) {
             Fill();
             Put(1, 0, ItemType.red); Put(1, 1, ItemType.red); Put(2, 2, ItemType.red);
@@ -247,6 +271,18 @@ public class BoardTests
         Assert.Equal(2, Of(ItemType.crocodile).Count);
         Assert.Equal(22, Moves);
         Full();
+
+        // No fruit mission, yet the mission share is set: new fruits come from the level's kinds.
+        LevelData.puzzleProbability[0] = 100;
+        LevelData.limitLimitKind.Remove(ItemType.red);
+        M.InitItemProbability();
+        Fill();
+        foreach (Square q in All()) if (q.GetItem() is ItemNormal) M.IncreaseCount(q.GetItem().itemType);
+        List<Item> before = All().Select(q => q.GetItem()).ToList();
+        Swap(6, 7, 7, 7);
+        List<Item> fresh = All().Select(q => q.GetItem()).Where(i => !before.Contains(i)).ToList();
+        Assert.NotEmpty(fresh);
+        Assert.DoesNotContain(fresh, i => i.itemType == ItemType.red);
         Assert.Empty(Player.Exceptions);
     }
 
@@ -306,6 +342,16 @@ public class BoardTests
         Assert.Equal(bags, Of(ItemType.bag).Select(q => q.GetItem()).OrderBy(b => bags.IndexOf(b)));
         Assert.Equal(20, Moves);
         Full();
+
+        // One free square for two bags: the first jumps there, the other stays.
+        Square free = All().First(q => q.GetItem() is ItemNormal);
+        List<Square> was = bags.Select(b => b.GetStaysquare()).ToList();
+        foreach (Square q in All()) if (q != free) q.squareType = SquareType.frozen;
+        CumberEvent ev = CumberEventManager.Instance.GetCumberEvent(CumberEventType.event_bag);
+        M.StartCoroutine((System.Collections.IEnumerator)typeof(CumberEvent).GetMethod("OnEventBag", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ev, null));
+        Player.Run(3);
+        Assert.Contains(bags, b => b.GetStaysquare() == free);
+        Assert.Contains(bags, b => was.Contains(b.GetStaysquare()));
         Assert.Empty(Player.Exceptions);
     }
 

@@ -189,10 +189,14 @@ public class GameEndTests
         Assert.Equal(1, AchievementsManager.Instance.GetAchievementKeeper(AchievementType.item_spoon).count);
 
         ItemType colour = Map.Instance.GetSquare(3, 4).GetItem().itemType;
+        ItemNormal full = (ItemNormal)Map.Instance.GetSquare(3, 4).GetItem();
+        full.Point = Gp.maxPointPerItem;
         var points = Items(s => s.CanMoveItemOut()).ToDictionary(i => i, i => ((ItemNormal)i).Point);
         World.Cmd("click bnt_plus1");
         World.Cmd("tap 3 4");
-        Assert.All(points, p => Assert.Equal(p.Value + (p.Key.itemType == colour ? 1 : 0), ((ItemNormal)p.Key).Point));
+        Assert.All(points, p => Assert.Equal(System.Math.Min(p.Value + (p.Key.itemType == colour ? 1 : 0), Gp.maxPointPerItem), ((ItemNormal)p.Key).Point));
+        ItemObject fullObject = (ItemObject)typeof(Item).GetField("itemObject", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(full);
+        Assert.Equal("+" + Gp.maxPointPerItem, fullObject.transform.Find("point").GetComponent<Text>().text);
         Assert.Equal(1, Cm.GetItemCount("item_plus1"));
 
         Cm.SetItems("item_spoon", 0);

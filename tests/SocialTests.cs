@@ -123,11 +123,29 @@ public class SocialTests
         ads.ShowInterstitial();
         Assert.Equal(1, inter.shownCount);
         Assert.False(inter.IsLoaded());
+        // Closed, the shown ad is destroyed and a new one is loaded for the next fourth call.
         Player.Frame();
         Player.Frame();
-        Assert.True(inter.IsLoaded());
+        InterstitialAd next = (InterstitialAd)inf.GetValue(ads);
+        Assert.True(inter.destroyed && next.IsLoaded());
         for (int i = 0; i < 3; i++) ads.ShowInterstitial();
-        Assert.Equal(1, inter.shownCount);
+        Assert.Equal(0, next.shownCount);
+        // Hidden, the ad is gone; the next fourth call loads a new one and shows it.
+        ads.HideInterstitial();
+        Assert.Null(inf.GetValue(ads));
+        ads.ShowInterstitial();
+        next = (InterstitialAd)inf.GetValue(ads);
+        Player.Frame();
+        Assert.Equal(1, next.shownCount);
+        // A preload that did not load is loaded again on the fourth call and shown.
+        Player.Frame();
+        Player.Frame();
+        next = (InterstitialAd)inf.GetValue(ads);
+        next.loaded = false;
+        for (int i = 0; i < 4; i++) ads.ShowInterstitial();
+        Player.Frame();
+        Assert.Equal(1, next.shownCount);
+        inter = next;
 
         banner.Click();
         inter.Click();
@@ -163,6 +181,13 @@ public class SocialTests
         am.RegisterEventAdd("red", 1);
         Assert.Equal("achievement ACHIEVEMENT_ID_RED_2 progress 100", PlayGamesPlatform.Recorded.Last());
         Assert.Equal(3, PlayGamesPlatform.Recorded.Count);
+
+        // The second tier is passed before the first is claimed: it is told at its crossing, once.
+        am.RegisterEvent(AchievementType.stars, 200);
+        Assert.Equal(2, am.ClaimAchievements("stars"));
+        am.RegisterEvent(AchievementType.stars);
+        Assert.Equal("achievement ACHIEVEMENT_ID_STARS_2 progress 100", PlayGamesPlatform.Recorded.Last());
+        Assert.Equal(4, PlayGamesPlatform.Recorded.Count);
     }
 
     [Fact]

@@ -60,6 +60,8 @@ public class StageMapShopTests
         World.Cmd("click 20hearts");
         Assert.True(Open("objWindowJewelShop"));
         Assert.False(Open("objWindowChargeHeart") || Open("objWindowLoading"));
+        SelectController sc = UnityEngine.Object.FindObjectOfType<SelectController>();
+        Assert.True(sc.selectState == SelectState.POPUP && sc.alpha_window.activeSelf);
         Assert.Equal(5, Cm.GetHearts());
         Assert.Equal(10, Cm.GetJewels());
 

@@ -39,7 +39,7 @@ public class TitleMapTests
     [Fact]
     public void TitleShowsTheUpdateWindowOnlyForANewerServerVersionAndStaysUsableWithoutServer()
     {
-        foreach (var (version, update) in new[] { ("1.0.1", true), ("1.0.0", false), ("0.9.9", false), (null, false) }) {
+        foreach (var (version, update) in new[] { ("1.0.1", true), ("1.0.0", false), ("0.9.9", false), ("0.99.0", false), ("1.1", true), (null, false) }) {
             HostProgram.Boot(World.NewFolder());
             if (version == null) HostProgram.server.Stop();
             else HostProgram.server.Version = version;
