@@ -34,7 +34,7 @@ public class CognitoManager : Singleton<CognitoManager> {
         public string id = string.Empty;
         public string fbid = string.Empty;
         public int jewels;
-        public int hearts = 5;
+        public int hearts = TimeManager.FullLifeCount;
         public int cleardStage;
         public int startStage;
         public Dictionary<string, int> items;
@@ -157,9 +157,9 @@ public class CognitoManager : Singleton<CognitoManager> {
                     }
                 }
                 cognitoDataSet.SyncCountSetting(syncCount);
-                int count = GetCognitoDataInt(keyHearts, 5);
-                if (count < 5) {
-                    cognitoDataSet.Put(keyHearts, (5).ToString());
+                int count = GetCognitoDataInt(keyHearts, TimeManager.FullLifeCount);
+                if (count < TimeManager.FullLifeCount) {
+                    cognitoDataSet.Put(keyHearts, TimeManager.FullLifeCount.ToString());
                 }
 
                 RiverLogger.Log("MigrationForNewSync::maxSyncCount = " + syncCount);
@@ -197,7 +197,7 @@ public class CognitoManager : Singleton<CognitoManager> {
 
     public void MigrationFromPastData1ToRecent() {
         RiverLogger.Log("MigrationFromPastData..........");
-        int hearts = 5;
+        int hearts = TimeManager.FullLifeCount;
         this.SetHearts(hearts);
 
         int stage = ObscuredPrefs.GetInt(keyCurrentStage);
@@ -367,7 +367,7 @@ public class CognitoManager : Singleton<CognitoManager> {
 
         // ========= init userData
         // Hearts
-        SetHearts(GetCognitoDataInt(keyHearts, 5));  
+        SetHearts(GetCognitoDataInt(keyHearts, TimeManager.FullLifeCount));  
         // Jewels
         SetJewels(GetCognitoDataInt(keyJewels, 10));  
 
@@ -768,11 +768,11 @@ public class CognitoManager : Singleton<CognitoManager> {
 
     Dictionary<string, Helper> BoosterItemInfo = new Dictionary<string, Helper>() {
         { key_item_spoon,
-            new Helper(){ title="SPOON", spriteID=0, description="Removes ALL Jellies in One Row", value = 3, price=19, unlockLevel=LimitScoreMagni} },
+            new Helper(){ title="SPOON", spriteID=0, description="Removes ALL Jellies in One Row", value = 3, price=19, unlockLevel=2*LevelsPerStage+1} },
         { key_item_cane,
-            new Helper(){ title="CANE", spriteID=1, description="Removes ALL Jellies of One Type", value = 3, price = LimitScoreMagni, unlockLevel=4*12+1} },
+            new Helper(){ title="CANE", spriteID=1, description="Removes ALL Jellies of One Type", value = 3, price = 25, unlockLevel=4*LevelsPerStage+1} },
         { key_item_pudding,
-            new Helper(){ title="PUDDING", spriteID=2, description="Removes ALL Neighboring Jellies", value = 3, price=20, unlockLevel=3*12+1} },
+            new Helper(){ title="PUDDING", spriteID=2, description="Removes ALL Neighboring Jellies", value = 3, price=20, unlockLevel=3*LevelsPerStage+1} },
         { key_item_plus1,
             new Helper(){ title="PLUS 1", spriteID=3, description="Increases 1 Point for One Type of Jellies", value = 3, price = 15, unlockLevel=6} }
     };

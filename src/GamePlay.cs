@@ -200,7 +200,7 @@ public class GamePlay : MonoBehaviour {
 		currentLevel = level;
 		if (!isMEMode) {
 			// Levels past 732 send the player back to stage selection without loading anything.
-			if (currentLevel > 732) {
+			if (currentLevel > CognitoManager.MaxStage) {
 				UIManager.Instance.GotoStageSelect ();
 				return;
 			}

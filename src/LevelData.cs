@@ -58,11 +58,11 @@ public class LevelData {
     static int AdjectLoadLevel(int currentLevel)
     {
         int loadLevel = currentLevel;
-        if (currentLevel > 288)
+        if (currentLevel > CognitoManager.LotationMaxStage)
         {
             // Beyond level 288, maps cycle through 24..287. For example, level 289 loads map 25
             // and level 552 loads map 24.
-            loadLevel = 24 + (currentLevel - 288)%264;
+            loadLevel = CognitoManager.LotationStartStage + (currentLevel - CognitoManager.LotationMaxStage)%CognitoManager.LotationStageCount;
         }
         return loadLevel;
     }
@@ -70,12 +70,12 @@ public class LevelData {
     static int AdjectLimitMoves(int currentLevel)
     {
         int loadLevel = currentLevel;
-        if (currentLevel > 288)
+        if (currentLevel > CognitoManager.LotationMaxStage)
         {
             // Each further pass costs one more move. The 24 offset moves the step to level 528:
             // level 289 gives 25/264+1 = 1, and level 528 gives 264/264+1 = 2.
-            loadLevel = 24 + (currentLevel - 288);
-            return loadLevel / 264 + 1;
+            loadLevel = CognitoManager.LotationStartStage + (currentLevel - CognitoManager.LotationMaxStage);
+            return loadLevel / CognitoManager.LotationStageCount + 1;
         }
         return 0;
     }

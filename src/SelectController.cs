@@ -164,10 +164,8 @@ public class SelectController : MonoBehaviour
     /////Set random objects of stages.
 	private void SetLevelObject() {
         // Each stage prefab holds 12 levels, so 732 levels give 732/12 = 61 stage blocks.
-        // MoveNextStage and OnMoveNextStage also assume 732 and 12, so all of these must change
-        // together.
-        int levelCount = 12;
-        int LevelNumber = 732; // 61 stages
+        int levelCount = CognitoManager.LevelsPerStage;
+        int LevelNumber = CognitoManager.MaxStage; // 61 stages
 
         int stageCount = LevelNumber/levelCount;
 
@@ -465,9 +463,9 @@ public class SelectController : MonoBehaviour
     /////Roop for setting level.
     private void MoveNextStage()
     {
-        // 732 is the last level created in SetLevelObject. Going past it would index outside
+        // MaxStage is the last level created in SetLevelObject. Going past it would index outside
         // objLevelPoint.
-        if ( currentLevel >= 732 )
+        if ( currentLevel >= CognitoManager.MaxStage )
             return;
         StartCoroutine(OnMoveNextStage());
     }
@@ -477,9 +475,9 @@ public class SelectController : MonoBehaviour
         // Integer division gives the stage block of the level. When the next level falls in a
         // different block, the cursor jumps there instead of tweening along a path between two
         // prefabs.
-        int preStage = (currentLevel-1)/12;
+        int preStage = (currentLevel-1)/CognitoManager.LevelsPerStage;
         currentLevel += 1;
-        int afterStage = (currentLevel-1)/12;
+        int afterStage = (currentLevel-1)/CognitoManager.LevelsPerStage;
         if (preStage != afterStage)
         {
             SetStageSelect();

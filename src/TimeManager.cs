@@ -23,7 +23,7 @@ public class TimeManager : Singleton<TimeManager>
     private string keyConnectTime = "keyConnectTime";
     private string keyLifeTime = "lifeTimer";
     private string keyDailyBonusTime = "keyDailyBonusTime";
-    private float lifeTimer = 20 * 60;
+    private float lifeTimer = OneLifeChargeTime;
     private bool bStartTimer = true;
 
     public bool IsServerTimeSet
@@ -59,9 +59,9 @@ public class TimeManager : Singleton<TimeManager>
         else
         {
             nHearts = CognitoManager.Instance.GetHearts();
-            if(nHearts >= 5)
+            if(nHearts >= FullLifeCount)
             {
-                lifeTimer = 1200.0f;
+                lifeTimer = OneLifeChargeTime;
             }
         }
         ObscuredPrefs.SetFloat(keyLifeTime, lifeTimer);
@@ -113,9 +113,9 @@ public class TimeManager : Singleton<TimeManager>
 
         int nHearts = CognitoManager.Instance.GetHearts();
         float spanSeconds;
-        if (nHearts >= 5)
+        if (nHearts >= FullLifeCount)
         {
-            lifeTimer = 1200.0f;
+            lifeTimer = OneLifeChargeTime;
         }
         else
         {
@@ -307,7 +307,7 @@ public class TimeManager : Singleton<TimeManager>
 
     public void SetLifeNotification(int lifeCount)
     {
-        if (lifeCount < 5)
+        if (lifeCount < FullLifeCount)
         {
             int nTime = (int)lifeTimer;
             if (lifeCount < 4)
