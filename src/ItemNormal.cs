@@ -48,8 +48,8 @@ public class ItemNormal : Item
                 // and passes false on in turn.
                 if(!bOnlySelf)
                 {
-                    List<Square> aArray = staySquare.GetNeighbors();
-                    foreach( Square square in aArray)
+                    List<Square> neighbors = staySquare.GetNeighbors();
+                    foreach( Square square in neighbors)
                     {
                         if( square.GetItem() is ItemObstruction)
                         {

@@ -1286,7 +1286,7 @@ public class Map:MonoBehaviour{
 	}
 	
 	
-	private void ResetItemPointNoUpdatedupdated()
+	private void ResetItemPointNoUpdated()
 	{
 		Square square = null;
 		
@@ -1536,7 +1536,7 @@ public class Map:MonoBehaviour{
 		if(GamePlay.Instance.currentState == GameState.Playing){
 			yield return StartCoroutine(GamePlay.Instance.eventManager.EventProcess());
 		}
-		ResetItemPointNoUpdatedupdated();
+		ResetItemPointNoUpdated();
 		GamePlay.Instance.CheckWin();
 	}
 	

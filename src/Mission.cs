@@ -49,10 +49,10 @@ public class Mission
         gameObject.transform.localPosition = vector;
         Image spriteObj = gameObject.transform.FindChild("item").gameObject.GetComponent<Image>();
         SetSpriteID(spriteObj);
-        Text component = gameObject.transform.FindChild("point").GetComponent<Text>();
+        Text pointText = gameObject.transform.FindChild("point").GetComponent<Text>();
         // Goal popup shows the level's required amount, not progress.
         int amount = LevelData.GetMission(missionType).amount;
-        component.text = amount.ToString();
+        pointText.text = amount.ToString();
     }
 
     public void SetFailObject(GameObject parentObj, Vector3 vector)
@@ -63,34 +63,34 @@ public class Mission
         gameObject.transform.localPosition = vector;
         Image spriteObj = gameObject.transform.FindChild("item").gameObject.GetComponent<Image>();
         SetSpriteID(spriteObj);
-        Text component = gameObject.transform.FindChild("point").GetComponent<Text>();
-        int num = 0;
+        Text pointText = gameObject.transform.FindChild("point").GetComponent<Text>();
+        int remaining = 0;
         // Lava's level amount is shown as is; other types show what is still missing, floored at
         // zero.
         switch (missionType)
         {
             case MissionType.lava:
-                num = LevelData.GetMission(missionType).amount;
+                remaining = LevelData.GetMission(missionType).amount;
                 break;
             default:
-                num = LevelData.GetMission(missionType).amount - this.amount;
+                remaining = LevelData.GetMission(missionType).amount - this.amount;
                 break;
         }
-        if (num <= 0)
+        if (remaining <= 0)
         {
-            num = 0;
+            remaining = 0;
         }
-        component.text = num.ToString();
+        pointText.text = remaining.ToString();
         // Zero left means the goal is met, so the check shows and the cross hides.
-        gameObject.transform.FindChild("top_check").gameObject.SetActive(num == 0);
-        gameObject.transform.FindChild("top_check_x").gameObject.SetActive(num != 0);
+        gameObject.transform.FindChild("top_check").gameObject.SetActive(remaining == 0);
+        gameObject.transform.FindChild("top_check_x").gameObject.SetActive(remaining != 0);
     }
 
     private void SetSpriteID(Image spriteObj)
     {
         // Default case assumes enum values start at 1 and map in order onto spritePuzzle;
         // crocodile, frozen and lava use fixed sprites.
-        int num = (int)missionType - 1;
+        int spriteIndex = (int)missionType - 1;
         switch (missionType)
         {
             case MissionType.crocodile:
@@ -103,7 +103,7 @@ public class Mission
                 spriteObj.sprite = GamePlay.Instance.spritePuzzle[9];
                 break;
             default:
-                spriteObj.sprite = GamePlay.Instance.spritePuzzle[num];
+                spriteObj.sprite = GamePlay.Instance.spritePuzzle[spriteIndex];
                 break;
         }
         spriteObj.SetNativeSize();

@@ -63,26 +63,26 @@ public class MissionManager
                 Object.Destroy(transform.gameObject);
             }
         }
-        // Centers the row with 110-unit spacing. Example: 3 missions give num = -55, so indices 0,
-        // 1, 2 sit at -165, -55 and 55.
-        float num = 110f - 55f * missionInfo.Count;
+        // Centers the row with 110-unit spacing. Example: 3 missions give startX = -55, so indices
+        // 0, 1, 2 sit at -165, -55 and 55.
+        float startX = 110f - 55f * missionInfo.Count;
         for (int i = 0; i < missionInfo.Count; i++)
         {
             // The score entry is skipped but keeps its index, so it still takes a slot in the
             // spacing.
             if (missionInfo[i].missionType != MissionType.score)
             {
-                Vector3 vector = new Vector3(num + (i - 1) * 110f, 0f, 0f);
+                Vector3 position = new Vector3(startX + (i - 1) * 110f, 0f, 0f);
                 switch (objType)
                 {
                     case MissionObjType.GameMission:
-                        missionInfo[i].SetInGameObject(parentObj, vector);
+                        missionInfo[i].SetInGameObject(parentObj, position);
                         break;
                     case MissionObjType.GoalMission:
-                        missionInfo[i].SetGoalObject(parentObj, vector);
+                        missionInfo[i].SetGoalObject(parentObj, position);
                         break;
                     case MissionObjType.FailMission:
-                        missionInfo[i].SetFailObject(parentObj, vector);
+                        missionInfo[i].SetFailObject(parentObj, position);
                         break;
                 }
             }
@@ -91,10 +91,10 @@ public class MissionManager
 
     private void DestoryTempObject()
     {
-        GameObject[] array = GameObject.FindGameObjectsWithTag("tempmission");
-        for (int i = 0; i < array.Length; i++)
+        GameObject[] tempMissions = GameObject.FindGameObjectsWithTag("tempmission");
+        for (int i = 0; i < tempMissions.Length; i++)
         {
-            Object.Destroy(array[i]);
+            Object.Destroy(tempMissions[i]);
         }
     }
 
@@ -106,20 +106,20 @@ public class MissionManager
             if (missionType == MissionType.score)
             {
                 mission.amount += amount;
-                Mission mission2 = LevelData.GetMission(missionType);
-                if (mission2 != null)
+                Mission levelMission = LevelData.GetMission(missionType);
+                if (levelMission != null)
                 {
                     // Percent of the score target, can exceed 100. Example: target 1000, score
                     // 2500 gives 250, i.e. two stars.
-                    int num = 100 * mission.amount / mission2.amount;
-                    EnableStar(num);
+                    int percent = 100 * mission.amount / levelMission.amount;
+                    EnableStar(percent);
                     // The gauge spans three stars, so 300% fills it; capped at 100.
-                    num /= 3;
-                    if (num > 100)
+                    percent /= 3;
+                    if (percent > 100)
                     {
-                        num = 100;
+                        percent = 100;
                     }
-                    UIManager.Instance.sliderGuage.value = num;
+                    UIManager.Instance.sliderGuage.value = percent;
                 }
             }
             else
@@ -134,12 +134,12 @@ public class MissionManager
 
     private void EnableStar(int percent)
     {
-        GameObject gameObject = null;
+        GameObject star = null;
         // Star thresholds: 100% one, 200% two, 300% three; lower stars turn on silently, and only
         // the newly reached top star animates.
         if (percent >= 300)
         {
-            gameObject = GamePlay.Instance.MissionStar[2];
+            star = GamePlay.Instance.MissionStar[2];
             if (!GamePlay.Instance.MissionStar[1].activeInHierarchy)
             {
                 GamePlay.Instance.MissionStar[1].SetActive(true);
@@ -151,7 +151,7 @@ public class MissionManager
         }
         else if (percent >= 200)
         {
-            gameObject = GamePlay.Instance.MissionStar[1];
+            star = GamePlay.Instance.MissionStar[1];
             if (!GamePlay.Instance.MissionStar[0].activeInHierarchy)
             {
                 GamePlay.Instance.MissionStar[0].SetActive(true);
@@ -159,13 +159,13 @@ public class MissionManager
         }
         else if (percent >= 100)
         {
-            gameObject = GamePlay.Instance.MissionStar[0];
+            star = GamePlay.Instance.MissionStar[0];
         }
-        if (gameObject != null && !gameObject.activeInHierarchy)
+        if (star != null && !star.activeInHierarchy)
         {
-            gameObject.SetActive(true);
-            gameObject.transform.localScale = Vector3.one * 2f;
-            gameObject.transform.DOScale(Vector3.one, 0.5f).SetEase(Ease.OutBounce);
+            star.SetActive(true);
+            star.transform.localScale = Vector3.one * 2f;
+            star.transform.DOScale(Vector3.one, 0.5f).SetEase(Ease.OutBounce);
         }
     }
 
@@ -186,10 +186,10 @@ public class MissionManager
                 {
                     return false;
                 }
-                Mission mission2 = GetMission(mission.missionType);
-                // Assumes every requested non-score type has an entry here, since mission2 is used
-                // unchecked.
-                if (mission2.amount < mission.amount)
+                Mission playerMission = GetMission(mission.missionType);
+                // Assumes every requested non-score type has an entry here, since playerMission is
+                // used unchecked.
+                if (playerMission.amount < mission.amount)
                 {
                     return false;
                 }
@@ -201,9 +201,9 @@ public class MissionManager
     public bool GetSuccess(MissionType missionType)
     {
         Mission mission = GetMission(missionType);
-        Mission mission2 = LevelData.GetMission(missionType);
+        Mission levelMission = LevelData.GetMission(missionType);
         // Reaching the target counts, as in IsWin and SetPoint.
-        return mission != null && mission2 != null && mission2.amount <= mission.amount;
+        return mission != null && levelMission != null && levelMission.amount <= mission.amount;
     }
 
     public int GetMissionCount()

@@ -63,10 +63,10 @@ public class TitleController : MonoBehaviour
                 {
                     string strVersion = (string)itemDict["Version"];
                     // Compared part by part, so "1.2.10" is newer than "1.2.9".
-                    Version iServerVer = new Version(strVersion);
+                    Version serverVersion = new Version(strVersion);
 
-                    Version iClientver = new Version(Application.version);
-                    if (iClientver < iServerVer)
+                    Version clientVersion = new Version(Application.version);
+                    if (clientVersion < serverVersion)
                     {
                         // When the server requires a newer version, the update window is shown and
                         // the rest of the check is skipped; play stays reachable behind it.
