@@ -200,7 +200,7 @@ public class CumberEvent
 				{
 
 					// This relies on MissionType values being laid out as ItemType plus one.
-					Mission mission = GamePlay.Instance.missionManager.GetMission((MissionType)( (int) missionSquare[i2].GetItem().itemType + 1));
+					Mission mission = GamePlay.Instance.missionManager.GetMission((MissionType)(item.itemType + 1));
 					
 					if ( mission != null )
 					{

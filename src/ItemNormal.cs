@@ -99,7 +99,8 @@ public class ItemNormal : Item
             }
 
             MissionManager.Instance.AddScore(nPoint, MissionType.score);
-            // The colour mission gets only the bonus point, while achievements get point + 1.
+            // AddScore counts one more than given, so the colour mission gets point + 1, as do the
+            // achievements.
             MissionManager.Instance.AddScore(point, (MissionType)(itemType + 1));
             Singleton<AchievementsManager>.Instance.RegisterEventAdd(itemType.ToString(), point + 1);
             // Callers of DestroyAnimation do not wait on this delay.

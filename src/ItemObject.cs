@@ -43,7 +43,7 @@ public class ItemObject : MonoBehaviour
             if( 0 != point )
             {
                 txtPoint.gameObject.SetActive(true);
-                txtPoint.GetComponent<Text>().text = "+" + point;
+                txtPoint.text = "+" + point;
             }
             else
             {
@@ -102,7 +102,7 @@ public class ItemObject : MonoBehaviour
         _objitem.transform.SetParent( transform );
         _objitem.name = "item";
         _objitem.SetActive( true );
-        _objitem.gameObject.transform.localPosition = Vector3.zero;
+        _objitem.transform.localPosition = Vector3.zero;
 
         Init();
     }

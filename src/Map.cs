@@ -1464,7 +1464,7 @@ public class Map:MonoBehaviour{
 			return;
 		}
 		// Gives a whole number 0–99, compared with neighborPointProbability as a percent.
-		probability = (int) Random.Range(0, 10000) / 100;
+		probability = Random.Range(0, 10000) / 100;
 		
 		if(probability < GamePlay.Instance.neighborPointProbability){
 			if(itemArg is ItemNormal){
@@ -1544,7 +1544,6 @@ public class Map:MonoBehaviour{
 	{
 		List<Vector3> path = new List<Vector3>();
 		bool bDelay = false;
-		bDelay = false;
 		
 		// Fills columns from the bottom. For each empty square it pulls the nearest item above
 		// into place, or spawns a new one when the search ends at the square itself.
@@ -1578,7 +1577,7 @@ public class Map:MonoBehaviour{
 							bDelay = true;
 							
 							// After a diagonal drop, headCol shifts one step toward the source
-							// column so the next fill follows it. It is reset at line 1493.
+							// column so the next fill follows it. It is reset after each row.
 							target = head.CanSearchDirection();
 							if(target != null){
 								//? 뭔가 headCol를 증가 시키면서 찾는 것 같은데
@@ -1799,7 +1798,7 @@ public class Map:MonoBehaviour{
 				continue;
 			}
 			
-			Mission enableMission = MissionManager.Instance.GetMission((MissionType)(((int)item.itemType)+1));
+			Mission enableMission = MissionManager.Instance.GetMission((MissionType)(item.itemType + 1));
 			
 			List<Square> neighbors = item.GetStaysquare().GetNeighbors();
 			bool Breakflag = false;

@@ -91,7 +91,7 @@ public class TitleController : MonoBehaviour
         bntLogout.SetActive(FB.IsLoggedIn);
         // The jewel bonus marker stays visible until the Facebook login achievement has reached at
         // least grade 1.
-        bool bFBLogin = (Singleton<AchievementsManager>.Instance.GetAchievementKeeper(AchievementType.facebook_login).unlockGrade > 0) ? true : false;
+        bool bFBLogin = Singleton<AchievementsManager>.Instance.GetAchievementKeeper(AchievementType.facebook_login).unlockGrade > 0;
         objPlusJewelsFB.SetActive(!bFBLogin);
     }
 

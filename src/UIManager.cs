@@ -71,7 +71,7 @@ public class UIManager : MonoBehaviour
             limitAmount = 0;
         }
         GamePlay.Instance.LimitMoves = limitAmount;
-        txtLimitAmount.text = string.Empty + limitAmount;
+        txtLimitAmount.text = limitAmount.ToString();
     }
 
     public void SetStageNumber(int currentLevel)
@@ -98,7 +98,7 @@ public class UIManager : MonoBehaviour
             Transform itemList = obj.transform.FindChild("item_list");
             for (int index = 0; index < itemList.childCount; ++index)
             {
-                var itemTf = itemList.GetChild(index).transform;
+                var itemTf = itemList.GetChild(index);
                 var titleText = itemTf.FindChild("name").GetComponent<TMPro.TextMeshProUGUI>();
                 titleText.text = itemTf.name;
 
@@ -215,7 +215,7 @@ public class UIManager : MonoBehaviour
             int level = GamePlay.Instance.GetScorePercent() / 100;
             if (level > 0)
             {
-                obj.gameObject.GetComponent<Animator>().SetInteger("Level", level);
+                obj.GetComponent<Animator>().SetInteger("Level", level);
             }
         }
         else if (obj.Equals(objWindowJewelShop))
@@ -421,6 +421,5 @@ public class UIManager : MonoBehaviour
         }
         // Hidden on every result, including failed or cancelled purchases.
         objWindowLoading.SetActive(false);
-        yield break;
     }
 }
