@@ -98,9 +98,9 @@ public class AchievementsManager : Singleton<AchievementsManager>
 		
 		// The loop covers every enum value except the last, by position. This assumes the values
 		// run from 0 in declaration order and that the excluded one comes last.
-		int maxCount = Enum.GetNames(typeof(AchievementType)).Length - 1;
+		int maxAchievement = Enum.GetNames(typeof(AchievementType)).Length - 1;
 		
-		for(int a = 0 ; a < maxCount ; ++a)
+		for(int a = 0 ; a < maxAchievement ; ++a)
 		{
 			AchievementType achievementType = (AchievementType)a;
 			

@@ -189,7 +189,7 @@ public class GamePlay : MonoBehaviour {
 
 	public void StartLevel(int level)
 	{
-		RectTransform outSquire = imgBackGround.transform.parent.transform.GetComponent<RectTransform> ();
+		RectTransform outSquire = imgBackGround.transform.parent.GetComponent<RectTransform> ();
 		// Places the background at a random offset that stays inside the visible frame on both
 		// axes.
 		float x = UnityEngine.Random.Range (-(imgBackGround.rectTransform.rect.width - outSquire.rect.width), 0);

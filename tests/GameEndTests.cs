@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// In-game jobs: win (bonus, success window, save), loss (fail window, retry, +5 moves), boosters, escape, settings, test mode.
+// In the game: win (bonus, success window, save), loss (fail window, retry, +5 moves), boosters, escape, settings, test mode.
 public class GameEndTests
 {
     static GamePlay Gp => GamePlay.Instance;
