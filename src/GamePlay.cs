@@ -323,9 +323,7 @@ public class GamePlay : MonoBehaviour {
 
 	public void AutoTest() 
 	{
-		List<Item> autoMove = new List<Item>();
-
-		autoMove = Map.Instance.FindNextMove (true);
+		List<Item> autoMove = Map.Instance.FindNextMove (true);
 		if (autoMove.Count == 0)
 		{
 			Map.Instance.ReGenItems();

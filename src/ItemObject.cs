@@ -57,9 +57,7 @@ public class ItemObject : MonoBehaviour
         if( imgBlock )
         {
             // spritePuzzle must be ordered by the integer values of ItemType.
-            int index = ( int)itemType;
-
-            imgBlock.sprite = GamePlay.Instance.spritePuzzle[ index ];
+            imgBlock.sprite = GamePlay.Instance.spritePuzzle[ (int)itemType ];
             imgBlock.SetNativeSize();
         }
         else{
